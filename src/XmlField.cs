@@ -50,7 +50,7 @@ namespace Infiniti.XmlHandling
 
         public Type GetFieldType()
         {
-            return GetFieldType(Type.ToString());
+            return GetFieldType(Type);
         }
 
         /// <summary>

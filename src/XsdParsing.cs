@@ -19,11 +19,10 @@ namespace Infiniti.XmlHandling
         {
             if (elm is XmlSchemaComplexType)
             {
-                XmlSchemaComplexType complexType = null;
-                complexType = (XmlSchemaComplexType)elm;
+                XmlSchemaComplexType complexType = (XmlSchemaComplexType)elm;
                 // A field reached twice, here and again through the base type, keeps its first
                 // entry, because availableFields compares by Name.
-                ParseParticle(schema, ((XmlSchemaComplexType)(elm)).ContentTypeParticle, targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
+                ParseParticle(schema, complexType.ContentTypeParticle, targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
                 AddAttributesToPath(schema, availableFields, currentPath, complexType.Attributes, namespaces, attributeNamespaces);
 
                 if (complexType.ContentModel != null)
@@ -167,8 +166,7 @@ namespace Infiniti.XmlHandling
                             // maxOccurs=2. An unbounded maxOccurs reads as decimal.MaxValue.
                             if (elem.MaxOccurs > 1 || elem.MinOccurs > 1)
                             {
-                                string repeatCount = fieldName + XmlField.XsdRange;
-                                availableFields.Add(new XmlField(repeatCount, elem.ElementSchemaType.TypeCode.ToString(), false, true));
+                                availableFields.Add(new XmlField(fieldName + XmlField.XsdRange, elem.ElementSchemaType.TypeCode.ToString(), false, true));
                             }
                         }
                         else
@@ -219,9 +217,7 @@ namespace Infiniti.XmlHandling
         {
             if (elm.ElementSchemaType is XmlSchemaComplexType)
             {
-                XmlSchemaComplexType complexType = null;
-                complexType = (XmlSchemaComplexType)elm.ElementSchemaType;
-                ParseType(schema, complexType, targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
+                ParseType(schema, elm.ElementSchemaType, targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
             }
             else
             {
