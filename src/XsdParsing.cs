@@ -223,7 +223,7 @@ namespace Infiniti.XmlHandling
             {
                 // Only elements typed directly by a built-in XSD type are listed here. Their Type
                 // is the schema name, e.g. "int", rather than an XmlTypeCode name.
-                if (elm.SchemaTypeName.Namespace == "http://www.w3.org/2001/XMLSchema")
+                if (elm.SchemaTypeName.Namespace == XmlSchema.Namespace)
                 {
                     string fieldName = null;
                     if (currentPath.Length == 0)
