@@ -15,11 +15,11 @@ namespace Infiniti.XmlHandling
         /// Only complex types add anything; a simple type or null is ignored. The content particle
         /// and own attributes come first, then the base type and the derivation's attributes.
         /// </summary>
-        private static void ParseType(XmlSchemaSet schema, XmlSchemaType elm, string targetNamespace, HashSet<XmlField> availableFields, List<string> multiValueFields, string currentPath, Dictionary<string, string> namespaces, List<string> optionalFields, bool isXmlDocumentGeneration, bool attributeNamespaces)
+        private static void ParseType(XmlSchemaSet schema, XmlSchemaType schemaType, string targetNamespace, HashSet<XmlField> availableFields, List<string> multiValueFields, string currentPath, Dictionary<string, string> namespaces, List<string> optionalFields, bool isXmlDocumentGeneration, bool attributeNamespaces)
         {
-            if (elm is XmlSchemaComplexType)
+            if (schemaType is XmlSchemaComplexType)
             {
-                XmlSchemaComplexType complexType = (XmlSchemaComplexType)elm;
+                XmlSchemaComplexType complexType = (XmlSchemaComplexType)schemaType;
                 // A field reached twice, here and again through the base type, keeps its first
                 // entry, because availableFields compares by Name.
                 ParseParticle(schema, complexType.ContentTypeParticle, targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
@@ -251,7 +251,7 @@ namespace Infiniti.XmlHandling
         public static int FindBestRootIndex(XmlSchemaSet schemaSet, string targetNamespace, Dictionary<string, string> namespaces)
         {
             List<XmlField> newFields = new List<XmlField>();
-            int element = 0;
+            int index = 0;
             int highestCount = 0;
             int bestIndex = 0;
             foreach (XmlSchemaElement elem in schemaSet.GlobalElements.Values)
@@ -259,10 +259,10 @@ namespace Infiniti.XmlHandling
                 ParseElement(schemaSet, elem, targetNamespace, newFields, new List<string>(), GetNodeDisplayName(elem.QualifiedName, namespaces), namespaces, new List<string>(), true, true);
                 if (newFields.Count > highestCount)
                 {
-                    bestIndex = element;
+                    bestIndex = index;
                     highestCount = newFields.Count;
                 }
-                element++;
+                index++;
                 // The list is reused, so each element's fields are counted alone.
                 newFields.Clear();
             }
