@@ -31,10 +31,9 @@ namespace Infiniti.XmlHandling
                     {
                         if (!((XmlSchemaSimpleContentExtension)complexType.ContentModel.Content).BaseTypeName.IsEmpty)
                         {
-                            // Only the local name of the base is kept and looked up in
-                            // targetNamespace. If no global type matches, the lookup gives null
-                            // and the recursive call does nothing.
-                            var newQualifiedName = new XmlQualifiedName(((XmlSchemaSimpleContentExtension)complexType.ContentModel.Content).BaseTypeName.Name, targetNamespace);
+                            // The base name keeps its own namespace. If no global type matches,
+                            // the lookup gives null and the recursive call does nothing.
+                            var newQualifiedName = ((XmlSchemaSimpleContentExtension)complexType.ContentModel.Content).BaseTypeName;
                             ParseType(schema, (XmlSchemaType)schema.GlobalTypes[newQualifiedName], targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
                         }
 
@@ -44,7 +43,7 @@ namespace Infiniti.XmlHandling
                     {
                         if (!((XmlSchemaSimpleContentRestriction)complexType.ContentModel.Content).BaseTypeName.IsEmpty)
                         {
-                            var newQualifiedName = new XmlQualifiedName(((XmlSchemaSimpleContentRestriction)complexType.ContentModel.Content).BaseTypeName.Name, targetNamespace);
+                            var newQualifiedName = ((XmlSchemaSimpleContentRestriction)complexType.ContentModel.Content).BaseTypeName;
                             ParseType(schema, (XmlSchemaType)schema.GlobalTypes[newQualifiedName], targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
                         }
 
@@ -64,7 +63,7 @@ namespace Infiniti.XmlHandling
                     {
                         if (!((XmlSchemaComplexContentRestriction)complexType.ContentModel.Content).BaseTypeName.IsEmpty)
                         {
-                            var newQualifiedName = new XmlQualifiedName(((XmlSchemaComplexContentRestriction)complexType.ContentModel.Content).BaseTypeName.Name, targetNamespace);
+                            var newQualifiedName = ((XmlSchemaComplexContentRestriction)complexType.ContentModel.Content).BaseTypeName;
                             ParseType(schema, (XmlSchemaType)schema.GlobalTypes[newQualifiedName], targetNamespace, availableFields, multiValueFields, currentPath, namespaces, optionalFields, isXmlDocumentGeneration, attributeNamespaces);
                         }
 
@@ -147,10 +146,9 @@ namespace Infiniti.XmlHandling
                         }
                         else
                         {
-                            // A name already on the path returns from the whole method, so later
-                            // siblings in this group are not listed either.
+                            // A name already on the path is skipped; later siblings are still listed.
                             if (CircularCheck(currentPath, GetNodeDisplayName(elem.QualifiedName, namespaces)))
-                                return;
+                                continue;
 
                             fieldName = currentPath + "\\" + GetNodeDisplayName(elem.QualifiedName, namespaces);
                         }

@@ -40,17 +40,38 @@ namespace Infiniti.XmlHandling.Tests
     <xs:element name='P' type='xs:string'/><xs:element name='Q' type='xs:string'/>
   </xs:choice></xs:complexType></xs:element>
   <xs:element name='Node'><xs:complexType><xs:sequence>
-    <xs:element name='Value' type='xs:string'/><xs:element ref='Node' minOccurs='0'/>
+    <xs:element name='Value' type='xs:string'/><xs:element ref='Node' minOccurs='0'/><xs:element name='Tail' type='xs:string'/>
   </xs:sequence></xs:complexType></xs:element>
   <xs:element name='Count' type='xs:int'/>
 </xs:schema>";
 
+        const string PartyXsd = @"<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' targetNamespace='urn:b'>
+  <xs:complexType name='Priced'><xs:simpleContent><xs:extension base='xs:decimal'>
+    <xs:attribute name='currency' type='xs:string'/>
+  </xs:extension></xs:simpleContent></xs:complexType>
+  <xs:complexType name='Party'>
+    <xs:sequence><xs:element name='Name' type='xs:string'/></xs:sequence>
+    <xs:attribute name='id' type='xs:int'/>
+  </xs:complexType>
+</xs:schema>";
+
+        const string ImportingXsd = @"<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' xmlns:b='urn:b' targetNamespace='urn:o'>
+  <xs:import namespace='urn:b'/>
+  <xs:element name='Price'><xs:complexType><xs:simpleContent><xs:extension base='b:Priced'>
+    <xs:attribute name='tax' type='xs:decimal'/>
+  </xs:extension></xs:simpleContent></xs:complexType></xs:element>
+  <xs:element name='Buyer'><xs:complexType><xs:complexContent><xs:restriction base='b:Party'>
+    <xs:sequence><xs:element name='Name' type='xs:string'/></xs:sequence>
+  </xs:restriction></xs:complexContent></xs:complexType></xs:element>
+</xs:schema>";
+
         static readonly Dictionary<string, string> Namespaces = new Dictionary<string, string> { { "urn:o", "o" } };
 
-        static XmlSchemaSet Compile(string xsd)
+        static XmlSchemaSet Compile(params string[] xsds)
         {
             var set = new XmlSchemaSet();
-            set.Add(null, XmlReader.Create(new StringReader(xsd)));
+            foreach (var xsd in xsds)
+                set.Add(null, XmlReader.Create(new StringReader(xsd)));
             set.Compile();
             return set;
         }
@@ -117,6 +138,17 @@ namespace Infiniti.XmlHandling.Tests
         }
 
         [Fact]
+        public void BaseTypeFromImportedNamespaceBringsItsAttributes()
+        {
+            var set = Compile(PartyXsd, ImportingXsd);
+            var fields = new List<XmlField>();
+            foreach (var name in new[] { "Price", "Buyer" })
+                XsdParsing.ParseElement(set, (XmlSchemaElement)set.GlobalElements[new XmlQualifiedName(name, "urn:o")], "urn:o", fields, new List<string>(), "o:" + name, Namespaces, new List<string>(), false, false);
+
+            Assert.Equal(new[] { @"o:Buyer.id", @"o:Buyer\Name", "o:Price.currency", "o:Price.tax" }, Names(fields));
+        }
+
+        [Fact]
         public void AttributeGroupReferenceAddsItsAttributes()
         {
             var (fields, _, _) = Parse(RulesXsd, "", "Audited", "Audited");
@@ -137,7 +169,7 @@ namespace Infiniti.XmlHandling.Tests
         {
             var (fields, _, _) = Parse(RulesXsd, "", "Node", "Node");
 
-            Assert.Equal(new[] { @"Node\Value" }, Names(fields));
+            Assert.Equal(new[] { @"Node\Tail", @"Node\Value" }, Names(fields));
         }
 
         [Fact]
